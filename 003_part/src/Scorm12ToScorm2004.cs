@@ -41,45 +41,6 @@ namespace TalteDex.Scorm12ToScorm2004
             WriteStringToFile(Path.Combine(TempDirectory, "lomStrict.xsd"), ConversionResources.lomStrict);
         }
 
-        protected override List<string> ListMetadataFiles(ConversionLog log) 
-        {
-            List<string> ret = new List<string>();
-            //1) read manifest
-            XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.XmlResolver = null;
-            xmlDoc.Load(ManifestFileName);
-            XmlNamespaceManager nsmgr = XMLUtil.getXmlNamespaceManager(xmlDoc);
-
-            //2) get metadata location
-            XmlNodeList hrefAttrs = xmlDoc.SelectNodes("//ns:metadata/adlcp:location/text()", nsmgr);
-            foreach (XmlNode attr in hrefAttrs)
-            {
-                string metadataPath = Path.Combine(TempDirectory, attr.Value);
-                if (IsInsideTempDirectory(metadataPath))
-                {
-                    ret.Add(metadataPath);
-                }
-            }
-            return ret;
-        }
-
-        private bool IsInsideTempDirectory(string path)
-        {
-            try
-            {
-                string baseDir = Path.GetFullPath(String.IsNullOrEmpty(TempDirectory) ? Directory.GetCurrentDirectory() : TempDirectory);
-                if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                {
-                    baseDir += Path.DirectorySeparatorChar;
-                }
-                return Path.GetFullPath(path).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
         protected override void ConvertMetadataFile(string metadatafile, ConversionLog log)
         {
             try{
@@ -97,77 +58,14 @@ namespace TalteDex.Scorm12ToScorm2004
 
         private void patchMasteryScoreValue(string metadatafile, ConversionLog log)
         {
-            XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.XmlResolver = null;
-            xmlDoc.Load(metadatafile);
-            XmlNamespaceManager nsmgr = XMLUtil.getXmlNamespaceManager(xmlDoc);
-            
-            if (!nsmgr.HasNamespace("imsss"))
-            {
-                return;
-            }
-
-            XmlNodeList hrefAttrs = xmlDoc.SelectNodes("//imsss:minNormalizedMeasure/text()", nsmgr);
-            foreach (XmlNode attr in hrefAttrs)
-            {
-                float oldValue = 0;
-                float.TryParse(attr.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out oldValue);
-
-                float newValue = (oldValue - 50) / 50;
-
-                attr.Value = newValue.ToString(CultureInfo.InvariantCulture);
-            }
-
-            xmlDoc.Save(metadatafile);
+            patchValues(metadatafile, "imsss", "//imsss:minNormalizedMeasure/text()", delegate(float oldValue) { return (oldValue - 50) / 50; });
         }
 
         protected override void ApplyWrapper(ConversionLog log) 
         {
-            WriteStringToFile(Path.Combine(TempDirectory, "esas2004.htm"), ConversionResources.esas2004);
-
-            //patch the manifest
-            XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.XmlResolver = null;
-            xmlDoc.Load(ManifestFileName);
-            XmlNamespaceManager nsmgr = XMLUtil.getXmlNamespaceManager(xmlDoc);
-
-            XmlNodeList resourceNodes = xmlDoc.SelectNodes("//ns:resource[@href]", nsmgr);
-            foreach (XmlNode resourceNode in resourceNodes)
-            {
-                patchHref(xmlDoc, resourceNode);
-            }
-            xmlDoc.Save(ManifestFileName);
+            ApplyWrapper(WrapperName, ConversionResources.esas2004);
         }
         #endregion
-
-        private void WriteStringToFile(string filename, string value)
-        {
-            using (StreamWriter outputStreamWriter = new StreamWriter(filename))
-            {
-                outputStreamWriter.Write(value);
-            }
-        }
-
-        private void patchHref(XmlDocument doc, XmlNode node)
-        {
-            string oldHref = node.Attributes["href"].Value;
-
-            //external resource
-            if ("" == oldHref) 
-            {
-                return;
-            }
-
-            string newHref = oldHref;
-            string pageURL = this.WrapperName + "?sco=" + oldHref.Replace("&", "&amp;").Replace("#", "%23");
-            
-            node.Attributes["href"].Value = pageURL;
-            
-            XmlElement newChildNode = doc.CreateElement("file");
-            newChildNode.SetAttribute("href", newHref);
-            XmlNode fileNode = doc.CreateElement("file");
-            newChildNode.SetAttribute("href", this.WrapperName);
-        }
 
         private string WrapperName
         {

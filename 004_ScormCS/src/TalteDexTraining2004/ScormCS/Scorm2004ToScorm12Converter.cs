@@ -16,22 +16,48 @@ namespace TalteDex.Scorm2004ToScorm12
     {
         protected override void ConvertManifest(ConversionLog log)
         {
-            throw new NotImplementedException("Manifest conversion is not yet implemented");
+            //1) Convert manifest to 1.2
+            try
+            {
+                XMLUtil.ApplyXslt(ManifestFileName, ManifestFileName, ConversionResources.SCORM2004_SCORM12_Manifest);
+            }
+            catch (Exception ex)
+            {
+                ConversionLog.LogError(log, false, "Fatal error in manifest conversion.\nApplying the SCORM2004_SCORM12_Manifest transformation.", ex);
+                return;
+            }
+            //SCORM requirement
+            try
+            {
+                patchValues(ManifestFileName, "adlcp", "//adlcp:masteryscore/text()", delegate(float oldValue) { return oldValue * 50 + 50; });
+            }
+            catch (Exception ex)
+            {
+                ConversionLog.LogError(log, false, "Fatal error in manifest conversion.\nPatching adlcp:masteryscore values.", ex);
+                return;
+            }
 
-        }
-        protected override List<string> ListMetadataFiles(ConversionLog log)
-        {
-            throw new NotImplementedException("List metadata files operation is not yet implemented");
+            //2) Add necessary xsd files to the content package
+            WriteStringToFile(Path.Combine(TempDirectory, "imscp_rootv1p1p2.xsd"), ConversionResources.imscp_rootv1p1p2);
+            WriteStringToFile(Path.Combine(TempDirectory, "adlcp_rootv1p2.xsd"), ConversionResources.adlcp_rootv1p2);
+            WriteStringToFile(Path.Combine(TempDirectory, "imsmd_rootv1p2p1.xsd"), ConversionResources.imsmd_rootv1p2p1);
         }
 
         protected override void ConvertMetadataFile(string metadatafile, ConversionLog log)
         {
-            throw new NotImplementedException("Metadata files conversion is not yet implemented");
+            try
+            {
+                XMLUtil.ApplyXslt(metadatafile, metadatafile, ConversionResources.SCORM2004_SCORM12_Metadata);
+            }
+            catch (Exception ex)
+            {
+                ConversionLog.LogError(log, false, String.Format("Fatal error in metadata conversion.\nApplying the SCORM2004_SCORM12_Metadata transformation to {0}.", metadatafile), ex);
+            }
         }
 
         protected override void ApplyWrapper(ConversionLog log)
         {
-            throw new NotImplementedException("Api wrapping is not yet implemented");
+            ApplyWrapper("esas12.htm", ConversionResources.esas12);
         }
 
         public override string ManifestFileName

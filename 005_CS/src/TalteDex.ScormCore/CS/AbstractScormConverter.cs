@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
-using Ionic.Utils.Zip;
+using System.Xml;
+using Ionic.Zip;
 using TalteDex.Core;
 
 namespace TalteDex.ScormCore
@@ -32,7 +34,6 @@ namespace TalteDex.ScormCore
         #region Convert method
 
         protected abstract void ConvertManifest(ConversionLog log);
-        protected abstract List<string> ListMetadataFiles(ConversionLog log);
         protected abstract void ConvertMetadataFile(string metadatafile, TalteDex.Core.ConversionLog log);
         protected abstract void ApplyWrapper(TalteDex.Core.ConversionLog log);
         #endregion 
@@ -74,7 +75,7 @@ namespace TalteDex.ScormCore
                             throw new InvalidDataException(String.Format("Archive entry {0} lies outside the extraction directory.", entry.FileName));
                         }
                     }
-                    zip.ExtractAll(TempDirectory, true);
+                    zip.ExtractAll(TempDirectory, ExtractExistingFileAction.OverwriteSilently);
                 }
             }
             catch (Exception e)
@@ -105,9 +106,9 @@ namespace TalteDex.ScormCore
                     {
                         zip.TempFileFolder = WorkDirectory;
                         String name= file.Replace(TempDirectory, String.Empty);
-                        if (name.StartsWith("\\"))
+                        if (name.StartsWith(Path.DirectorySeparatorChar.ToString()))
                         {
-                            name = name.Substring(1, name.LastIndexOf("\\"));
+                            name = name.Substring(1, name.LastIndexOf(Path.DirectorySeparatorChar));
                         }
                         else
                         {
@@ -122,6 +123,118 @@ namespace TalteDex.ScormCore
             {
                 ConversionLog.LogError(log, false, String.Format("Fatal error occurred creating archive {0}.\n{1}\n{2}", targetFilename, e.Message, e.StackTrace), e);
             }
+        }
+
+        protected virtual List<string> ListMetadataFiles(ConversionLog log) 
+        {
+            List<string> ret = new List<string>();
+            //1) read manifest
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.XmlResolver = null;
+            xmlDoc.Load(ManifestFileName);
+            XmlNamespaceManager nsmgr = XMLUtil.getXmlNamespaceManager(xmlDoc);
+
+            //2) get metadata location
+            XmlNodeList hrefAttrs = xmlDoc.SelectNodes("//ns:metadata/adlcp:location/text()", nsmgr);
+            foreach (XmlNode attr in hrefAttrs)
+            {
+                string metadataPath = Path.Combine(TempDirectory, attr.Value);
+                if (IsInsideTempDirectory(metadataPath))
+                {
+                    ret.Add(metadataPath);
+                }
+            }
+            return ret;
+        }
+
+        private bool IsInsideTempDirectory(string path)
+        {
+            try
+            {
+                string baseDir = Path.GetFullPath(String.IsNullOrEmpty(TempDirectory) ? Directory.GetCurrentDirectory() : TempDirectory);
+                if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                {
+                    baseDir += Path.DirectorySeparatorChar;
+                }
+                return Path.GetFullPath(path).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        protected void patchValues(string metadatafile, string prefix, string xpath, Converter<float, float> patch)
+        {
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.XmlResolver = null;
+            xmlDoc.Load(metadatafile);
+            XmlNamespaceManager nsmgr = XMLUtil.getXmlNamespaceManager(xmlDoc);
+            
+            if (!nsmgr.HasNamespace(prefix))
+            {
+                return;
+            }
+
+            XmlNodeList hrefAttrs = xmlDoc.SelectNodes(xpath, nsmgr);
+            foreach (XmlNode attr in hrefAttrs)
+            {
+                float oldValue = 0;
+                float.TryParse(attr.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out oldValue);
+
+                float newValue = patch(oldValue);
+
+                attr.Value = newValue.ToString(CultureInfo.InvariantCulture);
+            }
+
+            xmlDoc.Save(metadatafile);
+        }
+
+        protected void ApplyWrapper(string wrapperName, string wrapperPage)
+        {
+            WriteStringToFile(Path.Combine(TempDirectory, wrapperName), wrapperPage);
+
+            //patch the manifest
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.XmlResolver = null;
+            xmlDoc.Load(ManifestFileName);
+            XmlNamespaceManager nsmgr = XMLUtil.getXmlNamespaceManager(xmlDoc);
+
+            XmlNodeList resourceNodes = xmlDoc.SelectNodes("//ns:resource[@href]", nsmgr);
+            foreach (XmlNode resourceNode in resourceNodes)
+            {
+                patchHref(xmlDoc, resourceNode, wrapperName);
+            }
+            xmlDoc.Save(ManifestFileName);
+        }
+
+        protected void WriteStringToFile(string filename, string value)
+        {
+            using (StreamWriter outputStreamWriter = new StreamWriter(filename))
+            {
+                outputStreamWriter.Write(value);
+            }
+        }
+
+        private void patchHref(XmlDocument doc, XmlNode node, string wrapperName)
+        {
+            string oldHref = node.Attributes["href"].Value;
+
+            //external resource
+            if ("" == oldHref) 
+            {
+                return;
+            }
+
+            string newHref = oldHref;
+            string pageURL = wrapperName + "?sco=" + oldHref.Replace("&", "&amp;").Replace("#", "%23");
+            
+            node.Attributes["href"].Value = pageURL;
+            
+            XmlElement newChildNode = doc.CreateElement("file");
+            newChildNode.SetAttribute("href", newHref);
+            XmlNode fileNode = doc.CreateElement("file");
+            newChildNode.SetAttribute("href", wrapperName);
         }
         #endregion
 

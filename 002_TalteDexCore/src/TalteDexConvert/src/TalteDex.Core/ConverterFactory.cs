@@ -93,6 +93,8 @@ namespace TalteDex.Core
 		/// <returns>A log instance containing processed information.</returns>
 		public ConversionLog Convert(string sourceFilename, string targetFilename, IConverter converter)
 		{
+			converter.SourceFilename = sourceFilename;
+			converter.TargetFilename = targetFilename;
 			return converter.Convert();
 		}
 	}
