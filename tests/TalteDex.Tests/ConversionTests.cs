@@ -112,6 +112,23 @@ namespace TalteDex.Tests
 		}
 
 		[Fact]
+		public void LogSortsEntriesByLevelAndThrowsOnlyWhenAsked()
+		{
+			ConversionLog log = new ConversionLog();
+			ConversionLog.LogInfo(log, "info");
+			ConversionLog.LogWarning(log, "warning");
+			Assert.False(log.HasErrors);
+			ConversionLog.LogError(log, false, "error");
+			Assert.Throws<InvalidPackageException>(() => ConversionLog.LogError(log, true, "fatal", new Exception("cause")));
+
+			Assert.True(log.HasErrors && log.HasWarnings);
+			Assert.Equal(new[] { "error", "fatal" }, log.Errors.Select(e => e.Message));
+			Assert.Equal("cause", log.Errors[1].ExMessage);
+			Assert.Equal("warning", Assert.Single(log.Warnings).Message);
+			Assert.Equal("info", Assert.Single(log.Messages).Message);
+		}
+
+		[Fact]
 		public void FileThatIsNoZipFitsNoConverterAndFailsToConvert()
 		{
 			string source = Path.Combine(work, "notes.zip");
