@@ -106,6 +106,15 @@ namespace TalteDex.Tests
 		}
 
 		[Fact]
+		public void SourceDetailsShowMarkupInTheDocumentNameAsText()
+		{
+			string library = Directory.CreateDirectory(Path.Combine(site.Folder, Guid.NewGuid().ToString())).FullName;
+			Packages.Scorm12(library, "Fish & <Chips>.zip");
+			string page = site.Get(String.Format("?ListId={0}&ItemId=1", Path.GetFileName(library)));
+			Assert.Contains("Name: Fish &amp; &lt;Chips&gt;.zip<br/>Title: Fish &amp; &lt;Chips&gt;<br/>", page);
+		}
+
+		[Fact]
 		public void PageWithoutAListShowsTheErrorAndNoConverter()
 		{
 			string page = site.Get("?ItemId=1");

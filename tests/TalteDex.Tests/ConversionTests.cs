@@ -6,6 +6,7 @@ using System.Xml;
 using Ionic.Zip;
 using TalteDex.Core;
 using TalteDex.Scorm12ToScorm2004;
+using TalteDex.ScormCore;
 using TalteDex.Scorm2004ToScorm12;
 using Xunit;
 
@@ -53,7 +54,8 @@ namespace TalteDex.Tests
 			Assert.Equal("PT1H30M0S", item.SelectSingleNode("imsss:sequencing/imsss:limitConditions/@attemptAbsoluteDurationLimit", ns).Value);
 			XmlNode resource = manifest.SelectSingleNode("//cp:resource", ns);
 			Assert.Equal("sco", resource.SelectSingleNode("@adlcp:scormType", ns).Value);
-			Assert.Equal("esas2004.htm?sco=sco/page.htm", resource.SelectSingleNode("@href").Value);
+			Assert.Equal("esas2004.htm?sco=sco/page.htm?level=2&lang=en", resource.SelectSingleNode("@href").Value);
+			Assert.Equal(new[] { "file sco/page.htm", "file sco/page.htm?level=2&lang=en", "file esas2004.htm", "dependency " }, resource.SelectNodes("cp:*", ns).Cast<XmlElement>().Select(e => e.LocalName + " " + e.GetAttribute("href")));
 			using (ZipFile zip = ZipFile.Read(target))
 			{
 				Assert.Subset(new HashSet<string>(zip.EntryFileNames), new HashSet<string> { "adlcp_v1p3.xsd", "imscp_v1p1.xsd", "imsss_v1p0.xsd", "lomStrict.xsd", "esas2004.htm", "sco/page.htm" });
@@ -109,6 +111,14 @@ namespace TalteDex.Tests
 			Assert.Equal("80", item.SelectSingleNode("adlcp12:masteryscore", ns).InnerText);
 			Assert.Equal("01:30:00", item.SelectSingleNode("adlcp12:maxtimeallowed", ns).InnerText);
 			Assert.Equal("exit,message", item.SelectSingleNode("adlcp12:timelimitaction", ns).InnerText);
+		}
+
+		[Fact]
+		public void NsPrefixKeepsTheRootNamespaceWhenAnInnerElementDeclaresAnother()
+		{
+			XmlDocument manifest = new XmlDocument();
+			manifest.LoadXml(Packages.Scorm12Manifest.Replace("</metadata>", "<lom xmlns='http://www.imsglobal.org/xsd/imsmd_rootv1p2p1'/></metadata>"));
+			Assert.Equal(2, manifest.SelectNodes("//ns:resource", XMLUtil.getXmlNamespaceManager(manifest)).Count);
 		}
 
 		[Fact]

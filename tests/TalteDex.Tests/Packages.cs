@@ -18,7 +18,8 @@ namespace TalteDex.Tests
 			<adlcp:timelimitaction>exit,message</adlcp:timelimitaction><adlcp:datafromlms>level=2</adlcp:datafromlms><adlcp:masteryscore>80</adlcp:masteryscore>
 		</item>
 	</organization></organizations>
-	<resources><resource identifier='sco1' type='webcontent' adlcp:scormtype='sco' href='sco/page.htm'><file href='sco/page.htm'/></resource></resources>
+	<resources><resource identifier='sco1' type='webcontent' adlcp:scormtype='sco' href='sco/page.htm?level=2&amp;lang=en'><file href='sco/page.htm'/><dependency identifierref='common'/></resource>
+		<resource identifier='common' type='webcontent' adlcp:scormtype='asset'><file href='sco/page.htm'/></resource></resources>
 </manifest>";
 
 		public const string Scorm12Metadata = @"<lom xmlns='http://www.imsglobal.org/xsd/imsmd_rootv1p2p1'>

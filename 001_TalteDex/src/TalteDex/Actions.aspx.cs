@@ -184,21 +184,21 @@ namespace TalteDex
             SPFile source = Source;
 			
 			SourceDetailsLiteral.Text = "";
-			SourceDetailsLiteral.Text += string.Format("Name: {0}<br/>", source.Name);
+			SourceDetailsLiteral.Text += string.Format("Name: {0}<br/>", HttpUtility.HtmlEncode(source.Name));
 			
 			if (source.Title != null && string.Empty != source.Title)
 			{
-				SourceDetailsLiteral.Text += string.Format("Title: {0}<br/>", source.Title);
+				SourceDetailsLiteral.Text += string.Format("Title: {0}<br/>", HttpUtility.HtmlEncode(source.Title));
 			}
 			
 			if (source.Author != null && source.Author.LoginName != null && string.Empty != source.Author.LoginName)
 			{
-				SourceDetailsLiteral.Text += string.Format("Author: {0}<br/>", source.Author);
+				SourceDetailsLiteral.Text += string.Format("Author: {0}<br/>", HttpUtility.HtmlEncode(source.Author.ToString()));
 			}
 
             SourceDetailsLiteral.Text += string.Format("Length: {0} KB<br/>", source.Length/1000 == 0 ? 1 : source.Length / 1000);
 
-		    SourceDetailsLiteral.Text+= string.Format("<a href=\"/{0}\" target=\"_blank\" >download source package </a>", source.Url);
+		    SourceDetailsLiteral.Text+= string.Format("<a href=\"/{0}\" target=\"_blank\" >download source package </a>", HttpUtility.HtmlEncode(source.Url));
 		}
 		
 		private void ListAvailablesConverters()
@@ -276,7 +276,7 @@ namespace TalteDex
                 {
                     log = converter.Convert();
 
-                    ConversionResultLiteral.Text += string.Format("Starting conversion of the package <i>'{0}'</i> using converter <i>'{1}'</i> <br/>", Source.Name, GetDisplay(converter));
+                    ConversionResultLiteral.Text += string.Format("Starting conversion of the package <i>'{0}'</i> using converter <i>'{1}'</i> <br/>", HttpUtility.HtmlEncode(Source.Name), GetDisplay(converter));
                     
                     ShowConversionErrors(log);
                     ShowConversionWarnings(log);
@@ -297,7 +297,7 @@ namespace TalteDex
                 }
                 else
                 {
-                    ConversionResultLiteral.Text += string.Format("the file <i>'{0}'</i> is not a valid source package for the converter <i>'{1}'</i><br/>", Source.Name, GetDisplay(converter));
+                    ConversionResultLiteral.Text += string.Format("the file <i>'{0}'</i> is not a valid source package for the converter <i>'{1}'</i><br/>", HttpUtility.HtmlEncode(Source.Name), GetDisplay(converter));
                 }
             }
 		}
@@ -318,13 +318,13 @@ namespace TalteDex
 					ConversionResultLiteral.Text += "<li>\n";
 					
 					ConversionResultLiteral.Text += "Message:<br/>\n";
-					ConversionResultLiteral.Text += entry.Message.Replace("\n", "<br/>\n");
+					ConversionResultLiteral.Text += HttpUtility.HtmlEncode(entry.Message).Replace("\n", "<br/>\n");
 					ConversionResultLiteral.Text += "<br/>\n";
 					
 					ConversionResultLiteral.Text += string.Format("<a href=\"#\" onclick=\"Show('{0}');\">Get more details</a>\n", "errDetails" + index);
 					ConversionResultLiteral.Text += string.Format("<div style=\"visibility:hidden;display:none;\" id=\"{0}\">\n", "errDetails" + index);
 					ConversionResultLiteral.Text += "Exeption Message:<br/>\n";
-					ConversionResultLiteral.Text += entry.ExMessage;
+					ConversionResultLiteral.Text += HttpUtility.HtmlEncode(entry.ExMessage);
 					ConversionResultLiteral.Text += "<br/>\n";
 					ConversionResultLiteral.Text += "Exeption StackTrace:<br/>\n";
 					ConversionResultLiteral.Text += "<pre>" + entry.ExStackTrace + "</pre>";
@@ -356,13 +356,13 @@ namespace TalteDex
 					ConversionResultLiteral.Text += "<li>\n";
 					
 					ConversionResultLiteral.Text += "Message:<br/>\n";
-					ConversionResultLiteral.Text += entry.Message.Replace("\n", "<br/>\n");
+					ConversionResultLiteral.Text += HttpUtility.HtmlEncode(entry.Message).Replace("\n", "<br/>\n");
 					ConversionResultLiteral.Text += "<br/>\n";
 					
 					ConversionResultLiteral.Text += string.Format("<a href=\"#\" onclick=\"Show('{0}');\">Get more details</a>\n", "warDetails" + index);
 					ConversionResultLiteral.Text += string.Format("<div style=\"visibility:hidden;display:none;\" id=\"{0}\">\n", "warDetails" + index);
 					ConversionResultLiteral.Text += "Exeption Message:<br/>\n";
-					ConversionResultLiteral.Text += entry.ExMessage;
+					ConversionResultLiteral.Text += HttpUtility.HtmlEncode(entry.ExMessage);
 					ConversionResultLiteral.Text += "<br/>\n";
 					ConversionResultLiteral.Text += "Exeption StackTrace:<br/>\n";
 					ConversionResultLiteral.Text += "<pre>" + entry.ExStackTrace + "</pre>";
@@ -392,7 +392,7 @@ namespace TalteDex
 					ConversionResultLiteral.Text += "<li>\n";
 					
 					ConversionResultLiteral.Text += "Message:<br/>\n";
-					ConversionResultLiteral.Text += entry.Message.Replace("\n", "<br/>\n");
+					ConversionResultLiteral.Text += HttpUtility.HtmlEncode(entry.Message).Replace("\n", "<br/>\n");
 					ConversionResultLiteral.Text += "<br/>\n";
 					
 					ConversionResultLiteral.Text += "</li>\n";
@@ -446,12 +446,10 @@ namespace TalteDex
 		
 		protected void LoadSource()
 		{
-			using (SPWeb site = SPContext.Current.Site.RootWeb)
-			{
-				SPList list = site.Lists[ListGUID];
-				SPListItem listItem = list.GetItemById(ItemID);
-				_Source = listItem.File;
-			}
+			SPWeb site = SPContext.Current.Site.RootWeb;
+			SPList list = site.Lists[ListGUID];
+			SPListItem listItem = list.GetItemById(ItemID);
+			_Source = listItem.File;
 		}
     }
 }

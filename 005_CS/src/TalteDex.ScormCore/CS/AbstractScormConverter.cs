@@ -227,14 +227,16 @@ namespace TalteDex.ScormCore
             }
 
             string newHref = oldHref;
-            string pageURL = wrapperName + "?sco=" + oldHref.Replace("&", "&amp;").Replace("#", "%23");
+            string pageURL = wrapperName + "?sco=" + oldHref.Replace("#", "%23");
             
             node.Attributes["href"].Value = pageURL;
             
-            XmlElement newChildNode = doc.CreateElement("file");
+            XmlElement newChildNode = doc.CreateElement("file", node.NamespaceURI);
             newChildNode.SetAttribute("href", newHref);
-            XmlNode fileNode = doc.CreateElement("file");
-            newChildNode.SetAttribute("href", wrapperName);
+            XmlElement fileNode = doc.CreateElement("file", node.NamespaceURI);
+            fileNode.SetAttribute("href", wrapperName);
+            node.InsertBefore(newChildNode, node.SelectSingleNode("*[local-name() = 'dependency']"));
+            node.InsertBefore(fileNode, node.SelectSingleNode("*[local-name() = 'dependency']"));
         }
         #endregion
 

@@ -62,8 +62,11 @@ namespace TalteDex.ScormCore
                     {
                         if (attrib.LocalName == "xmlns")
                         {
-                            xmlnsManager.AddNamespace(string.Empty, attrib.Value);
-                            xmlnsManager.AddNamespace("ns", attrib.Value);
+                            if (!xmlnsManager.HasNamespace("ns"))
+                            {
+                                xmlnsManager.AddNamespace(string.Empty, attrib.Value);
+                                xmlnsManager.AddNamespace("ns", attrib.Value);
+                            }
                         }
                         else if (!xmlnsManager.HasNamespace(attrib.LocalName))
                         {
