@@ -235,8 +235,9 @@ namespace TalteDex.ScormCore
             newChildNode.SetAttribute("href", newHref);
             XmlElement fileNode = doc.CreateElement("file", node.NamespaceURI);
             fileNode.SetAttribute("href", wrapperName);
-            node.InsertBefore(newChildNode, node.SelectSingleNode("*[local-name() = 'dependency']"));
-            node.InsertBefore(fileNode, node.SelectSingleNode("*[local-name() = 'dependency']"));
+            XmlNode firstDependencyNode = node.SelectSingleNode("*[local-name() = 'dependency']");
+            node.InsertBefore(newChildNode, firstDependencyNode);
+            node.InsertBefore(fileNode, firstDependencyNode);
         }
         #endregion
 
