@@ -10,7 +10,7 @@ namespace TalteDex.Core
 	/// </summary>
 	public class ConverterFactory
 	{
-		string[] iConverterAssembly = new string[] { "TalteDex.Scorm12ToScorm2004, Version=1.0.0.0, Culture=neutral, PublicKeyToken=2194ca1f8615c95d", "TalteDex.Scorm2004ToScorm12, Version=1.0.0.0, Culture=neutral, PublicKeyToken=95a0ad5f4e0e6fdc"};
+		string[] converterAssemblyNames = new string[] { "TalteDex.Scorm12ToScorm2004, Version=1.0.0.0, Culture=neutral, PublicKeyToken=2194ca1f8615c95d", "TalteDex.Scorm2004ToScorm12, Version=1.0.0.0, Culture=neutral, PublicKeyToken=95a0ad5f4e0e6fdc"};
 		
 		/// <summary>
 		/// Gets a list of all loaded converters.
@@ -21,9 +21,9 @@ namespace TalteDex.Core
 			get
 			{
 				List<IConverter> converters = new List<IConverter>();
-				foreach (string iAssembly in iConverterAssembly)
+				foreach (string converterAssemblyName in converterAssemblyNames)
 				{
-					converters.AddRange(loadAll(iAssembly));
+					converters.AddRange(loadAll(converterAssemblyName));
 				}
 				return converters;
 			}

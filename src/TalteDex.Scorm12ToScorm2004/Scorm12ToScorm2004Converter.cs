@@ -9,7 +9,7 @@ namespace TalteDex.Scorm12ToScorm2004
 {
     public class Scorm12ToScorm2004Converter : AbstractScormConverter
     {
-        #region AbstractIMSConverter Members
+        #region AbstractScormConverter Members
 
         protected override void ConvertManifest(ConversionLog log) 
         {
@@ -75,7 +75,7 @@ namespace TalteDex.Scorm12ToScorm2004
             }
         }
 
-        #region IScormConverter Members
+        #region IConverter Members
 
         public override string ManifestFileName
         {

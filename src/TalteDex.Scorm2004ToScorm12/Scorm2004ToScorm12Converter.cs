@@ -102,9 +102,9 @@ namespace TalteDex.Scorm2004ToScorm12
                 ns.AddNamespace("imscp_2004", "http://www.imsglobal.org/xsd/imscp_v1p1");
 
                 // Check if there is a manifest root element
-                XmlNode firstOrganization = manifest.SelectSingleNode("/imscp_2004:manifest", ns);
+                XmlNode manifestRoot = manifest.SelectSingleNode("/imscp_2004:manifest", ns);
 
-                return (firstOrganization != null);
+                return (manifestRoot != null);
 
             }
             catch

@@ -135,10 +135,10 @@ namespace TalteDex.ScormCore
             XmlNamespaceManager nsmgr = XMLUtil.getXmlNamespaceManager(xmlDoc);
 
             //2) get metadata location
-            XmlNodeList hrefAttrs = xmlDoc.SelectNodes("//ns:metadata/adlcp:location/text()", nsmgr);
-            foreach (XmlNode attr in hrefAttrs)
+            XmlNodeList locationNodes = xmlDoc.SelectNodes("//ns:metadata/adlcp:location/text()", nsmgr);
+            foreach (XmlNode locationNode in locationNodes)
             {
-                string metadataPath = Path.Combine(TempDirectory, attr.Value);
+                string metadataPath = Path.Combine(TempDirectory, locationNode.Value);
                 if (IsInsideTempDirectory(metadataPath))
                 {
                     ret.Add(metadataPath);
@@ -176,15 +176,15 @@ namespace TalteDex.ScormCore
                 return;
             }
 
-            XmlNodeList hrefAttrs = xmlDoc.SelectNodes(xpath, nsmgr);
-            foreach (XmlNode attr in hrefAttrs)
+            XmlNodeList valueNodes = xmlDoc.SelectNodes(xpath, nsmgr);
+            foreach (XmlNode valueNode in valueNodes)
             {
                 float oldValue = 0;
-                float.TryParse(attr.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out oldValue);
+                float.TryParse(valueNode.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out oldValue);
 
                 float newValue = patch(oldValue);
 
-                attr.Value = newValue.ToString(CultureInfo.InvariantCulture);
+                valueNode.Value = newValue.ToString(CultureInfo.InvariantCulture);
             }
 
             xmlDoc.Save(metadatafile);
@@ -231,13 +231,13 @@ namespace TalteDex.ScormCore
             
             node.Attributes["href"].Value = pageURL;
             
-            XmlElement newChildNode = doc.CreateElement("file", node.NamespaceURI);
-            newChildNode.SetAttribute("href", newHref);
-            XmlElement fileNode = doc.CreateElement("file", node.NamespaceURI);
-            fileNode.SetAttribute("href", wrapperName);
+            XmlElement pageFileNode = doc.CreateElement("file", node.NamespaceURI);
+            pageFileNode.SetAttribute("href", newHref);
+            XmlElement wrapperFileNode = doc.CreateElement("file", node.NamespaceURI);
+            wrapperFileNode.SetAttribute("href", wrapperName);
             XmlNode firstDependencyNode = node.SelectSingleNode("*[local-name() = 'dependency']");
-            node.InsertBefore(newChildNode, firstDependencyNode);
-            node.InsertBefore(fileNode, firstDependencyNode);
+            node.InsertBefore(pageFileNode, firstDependencyNode);
+            node.InsertBefore(wrapperFileNode, firstDependencyNode);
         }
         #endregion
 

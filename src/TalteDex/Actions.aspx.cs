@@ -168,8 +168,8 @@ namespace TalteDex
 
         private IConverter GetSelectedConverter(string selectedConverterHash )
         {
-            List<IConverter> avalaibleConverters = converterFactory.Converters; 
-            foreach (IConverter converter in avalaibleConverters)
+            List<IConverter> availableConverters = converterFactory.Converters; 
+            foreach (IConverter converter in availableConverters)
             {
                 if (selectedConverterHash == GetHash(converter))
                 {
