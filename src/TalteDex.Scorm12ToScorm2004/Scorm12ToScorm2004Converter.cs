@@ -84,12 +84,12 @@ namespace TalteDex.Scorm12ToScorm2004
 
         public override string InputFormat
         {
-            get { return "ADL SCORM 1.2"; }
+            get { return SCORM_12_FORMAT; }
         }
 
         public override string OutputFormat
         {
-            get { return "ADL SCORM 2004"; }
+            get { return SCORM_2004_FORMAT; }
         }
 
         public override bool IsValidConverter()
