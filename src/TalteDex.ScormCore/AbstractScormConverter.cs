@@ -226,13 +226,12 @@ namespace TalteDex.ScormCore
                 return;
             }
 
-            string newHref = oldHref;
             string pageURL = wrapperName + "?sco=" + oldHref.Replace("#", "%23");
             
             node.Attributes["href"].Value = pageURL;
             
             XmlElement pageFileNode = doc.CreateElement("file", node.NamespaceURI);
-            pageFileNode.SetAttribute("href", newHref);
+            pageFileNode.SetAttribute("href", oldHref);
             XmlElement wrapperFileNode = doc.CreateElement("file", node.NamespaceURI);
             wrapperFileNode.SetAttribute("href", wrapperName);
             XmlNode firstDependencyNode = node.SelectSingleNode("*[local-name() = 'dependency']");

@@ -14,7 +14,6 @@ namespace TalteDex.ScormCore
         {
             XsltArgumentList xslArg = new XsltArgumentList();
             XslCompiledTransform xslCompiledTransform = new XslCompiledTransform();
-            xslCompiledTransform = new XslCompiledTransform();
             StringReader stringReader = new StringReader(xslt);
             xslCompiledTransform.Load(new XmlTextReader(stringReader));
 

@@ -271,8 +271,7 @@ namespace TalteDex
                 converter.TargetFilename = TempTarget;
                 converter.WorkDirectory = TempDirectory; 
 
-                bool isValid = converter.IsValidConverter();
-                if(isValid)
+                if (converter.IsValidConverter())
                 {
                     log = converter.Convert();
 
@@ -292,7 +291,7 @@ namespace TalteDex
                     }
                     else
                     {
-                        ConversionResultLiteral.Text += string.Format("Conversion is failed, any file are created.");
+                        ConversionResultLiteral.Text += "Conversion is failed, any file are created.";
                     }
                 }
                 else
@@ -409,7 +408,7 @@ namespace TalteDex
 		{
 			get
 			{
-				if (!_ListGUID.HasValue || _ListGUID.HasValue == false)
+				if (!_ListGUID.HasValue)
 				{
 					_ListGUID = new Guid(Request.QueryString["ListId"]);
 				}
@@ -422,7 +421,7 @@ namespace TalteDex
 		{
 			get
 			{
-				if (!_ItemID.HasValue || _ItemID.HasValue == false)
+				if (!_ItemID.HasValue)
 				{
 					_ItemID = Convert.ToInt32(Request.QueryString["ItemId"]);
 				}
