@@ -34,8 +34,8 @@ namespace TalteDex.ScormCore
         #region Convert method
 
         protected abstract void ConvertManifest(ConversionLog log);
-        protected abstract void ConvertMetadataFile(string metadatafile, TalteDex.Core.ConversionLog log);
-        protected abstract void ApplyWrapper(TalteDex.Core.ConversionLog log);
+        protected abstract void ConvertMetadataFile(string metadatafile, ConversionLog log);
+        protected abstract void ApplyWrapper(ConversionLog log);
         #endregion 
 
         #region abstract methods
@@ -46,7 +46,7 @@ namespace TalteDex.ScormCore
         public abstract bool IsValidConverter();
         #endregion 
 
-        protected void UnPack(TalteDex.Core.ConversionLog log)
+        protected void UnPack(ConversionLog log)
         {
             try
             {
@@ -83,7 +83,7 @@ namespace TalteDex.ScormCore
                 ConversionLog.LogError(log, false, String.Format("Fatal error occurred deflating archive {0}.\n{1}\n{2}", SourceFilename, e.Message, e.StackTrace), e);
             }
         }
-        protected void ConvertMetadataFiles(TalteDex.Core.ConversionLog log)
+        protected void ConvertMetadataFiles(ConversionLog log)
         {
            List<string> metadatafiles = ListMetadataFiles(log);
            foreach (string metadatafile in metadatafiles)
@@ -91,7 +91,7 @@ namespace TalteDex.ScormCore
                ConvertMetadataFile(metadatafile, log);
            }
         }
-        protected void Pack(TalteDex.Core.ConversionLog log)
+        protected void Pack(ConversionLog log)
         {
             try
             {
@@ -266,8 +266,8 @@ namespace TalteDex.ScormCore
                 {
                     do
                     {
-                        tempDirectory = System.IO.Path.Combine(workDirectory, System.IO.Path.GetRandomFileName());
-                    } while (System.IO.File.Exists(tempDirectory));
+                        tempDirectory = Path.Combine(workDirectory, Path.GetRandomFileName());
+                    } while (File.Exists(tempDirectory));
                 }
                 return tempDirectory;
             }
